@@ -1,0 +1,8 @@
+namespace MelraZo.AppEventDefinition
+{
+    public enum EventCategories
+    {
+        [EventName("Configuration")]
+        Configuration,
+    }
+}
