@@ -46,13 +46,13 @@ namespace MelraZo.InstallStates
                 // write access to HKLM.
                 using (var subKey = baseKey.CreateSubKey(@"SOFTWARE\Ixtelin\MelraZo"))
                 {
-                    var uuid = subKey.GetValue("ClientID") as string;
-                    if (string.IsNullOrWhiteSpace(uuid))
+                    var clientId = subKey.GetValue("ClientID") as string;
+                    if (string.IsNullOrWhiteSpace(clientId))
                     {
-                        uuid = Guid.NewGuid().ToString();
-                        subKey.SetValue("ClientID", uuid);
+                        clientId = Guid.NewGuid().ToString();
+                        subKey.SetValue("ClientID", clientId);
                     }
-                    return uuid;
+                    return clientId;
                 }
             }
         }
@@ -84,8 +84,8 @@ namespace MelraZo.InstallStates
         {
             StringBuilder log = new StringBuilder();
             int threadId = Thread.CurrentThread.ManagedThreadId;
-            string exName = Path.GetFileName(file);
-            log.Append(string.Format("{0:yyyy-MM-dd HH:mm:ss:ffff}|{1,-5}|T:{2,-4}|L:{3,-4}|{4,-20}|{5}", DateTime.Now, level, threadId, line, func, exName));
+            string fileName = Path.GetFileName(file);
+            log.Append(string.Format("{0:yyyy-MM-dd HH:mm:ss:ffff}|{1,-5}|T:{2,-4}|L:{3,-4}|{4,-20}|{5}", DateTime.Now, level, threadId, line, func, fileName));
             if (!string.IsNullOrEmpty(msg))
             {
                 log.AppendLine();
