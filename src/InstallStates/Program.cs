@@ -61,8 +61,7 @@ namespace MelraZo.InstallStates
     {
         public void Error(Exception ex, string msg, [System.Runtime.CompilerServices.CallerFilePath]string file = "", [System.Runtime.CompilerServices.CallerMemberName]string func = "", [System.Runtime.CompilerServices.CallerLineNumber]int line = 0)
         {
-            var log = FormatMessage("ERROR", ex, msg, file, func, line);
-            Console.Error.WriteLine(log);
+            Console.Error.WriteLine(FormatMessage("ERROR", ex, msg, file, func, line));
         }
 
         public void Info(string msg, [System.Runtime.CompilerServices.CallerFilePath]string file = "", [System.Runtime.CompilerServices.CallerMemberName]string func = "", [System.Runtime.CompilerServices.CallerLineNumber]int line = 0)

@@ -27,7 +27,7 @@ namespace MelraZo.InstallStates
         public void Do()
         {
             ReadRegistry();
-            Console.WriteLine(($"Read registry: action={_actionType},user-id={_uuid},old-ver={_oldVersion},new-ver={_currentVersion},status={_reportStatus}"));
+            Console.WriteLine($"Read registry: action={_actionType},user-id={_uuid},old-ver={_oldVersion},new-ver={_currentVersion},status={_reportStatus}");
             // A value of "1" means this event was already reported; the tool exits without sending
             // anything or touching the registry.
             if (_reportStatus)
