@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -59,17 +60,17 @@ namespace MelraZo.InstallStates
     }
     public class GALogger : IGALogger
     {
-        public void Error(Exception ex, string msg, [System.Runtime.CompilerServices.CallerFilePath]string file = "", [System.Runtime.CompilerServices.CallerMemberName]string func = "", [System.Runtime.CompilerServices.CallerLineNumber]int line = 0)
+        public void Error(Exception ex, string msg, [CallerFilePath] string file = "", [CallerMemberName] string func = "", [CallerLineNumber] int line = 0)
         {
             Console.Error.WriteLine(FormatMessage("ERROR", ex, msg, file, func, line));
         }
 
-        public void Info(string msg, [System.Runtime.CompilerServices.CallerFilePath]string file = "", [System.Runtime.CompilerServices.CallerMemberName]string func = "", [System.Runtime.CompilerServices.CallerLineNumber]int line = 0)
+        public void Info(string msg, [CallerFilePath] string file = "", [CallerMemberName] string func = "", [CallerLineNumber] int line = 0)
         {
             Console.WriteLine(FormatMessage("INFO", null, msg, file, func, line));
         }
 
-        public void Warn(Exception ex, string msg, [System.Runtime.CompilerServices.CallerFilePath]string file = "", [System.Runtime.CompilerServices.CallerMemberName]string func = "", [System.Runtime.CompilerServices.CallerLineNumber]int line = 0)
+        public void Warn(Exception ex, string msg, [CallerFilePath] string file = "", [CallerMemberName] string func = "", [CallerLineNumber] int line = 0)
         {
             Console.WriteLine(FormatMessage("WARN", ex, msg, file, func, line));
         }

@@ -1,4 +1,5 @@
 using Ixtelin.GoogleAnalytics;
+using Ixtelin.GoogleAnalytics.Core;
 using MelraZo.AppEventDefinition;
 using MelraZo.InstallStats.BigData;
 using System;
@@ -83,7 +84,7 @@ namespace MelraZo.InstallStates
 
             Console.WriteLine("Report GA: " + _actionType);
             var category = EventNameAttribute.GetEnumName(EventCategories.Configuration);
-            Ixtelin.GoogleAnalytics.Core.SendingHitResult result = null;
+            SendingHitResult result = null;
             switch (_actionType)
             {
                 case "install":

@@ -77,9 +77,9 @@ namespace MelraZo.InstallStats.BigData
         /// byte keys used for GA. Always returns a dictionary, empty when none are given; duplicate
         /// keys cannot occur since the source is already keyed by enum.
         /// </summary>
-        private System.Collections.Generic.Dictionary<string, string> ConvertToBigDataDimensions(IDictionary<EventDimensions, string> dimensions)
+        private Dictionary<string, string> ConvertToBigDataDimensions(IDictionary<EventDimensions, string> dimensions)
         {
-            var res = new System.Collections.Generic.Dictionary<string, string>();
+            var res = new Dictionary<string, string>();
             if (dimensions != null)
             {
                 foreach (var item in dimensions)
